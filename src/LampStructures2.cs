@@ -4,7 +4,6 @@ using System.Reflection;
 using BepInEx;
 using Jotunn.Configs;
 using Jotunn.Entities;
-using Jotunn.Extensions;
 using Jotunn.Managers;
 using Jotunn.Utils;
 using UnityEngine;
@@ -161,9 +160,9 @@ namespace PowerElec
             foreach (Batch batch in plan.Batches)
             {
                 if (batch.Material == Surface.Amber)
-                    batch.Material = tint == 1 ? Surface.ColouredAmber : Surface.ColouredAmberD;
+                    batch.Material = tint == 1 ? Surface.BlueCore : Surface.GreenCore;
                 else if (batch.Material == Surface.Glow)
-                    batch.Material = tint == 1 ? Surface.ColouredGlow : Surface.ColouredGlowD;
+                    batch.Material = tint == 1 ? Surface.BlueGlow : Surface.GreenGlow;
             }
             return plan;
         }
