@@ -30,7 +30,8 @@ internal static class Program
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
             try { if (!Run(words)) Console.WriteLine(Usage); }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine(Usage); }
+            catch (FormatException) { Console.WriteLine(Usage); }
+            catch (ArgumentException e) { Console.WriteLine(e.Message); }
         }
     }
 

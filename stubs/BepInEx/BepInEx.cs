@@ -16,8 +16,8 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; } public string Name { get; } public Version Version { get; }
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = new Version(version); }
+        public string GUID { get; } public string Name { get; } public string Version { get; }
+        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -67,7 +67,6 @@ namespace BepInEx.Logging
         public ManualLogSource(string source) { this.source = source; }
         private void Log(string level, object data) { Console.WriteLine("[" + level.PadRight(7) + ":" + source.PadLeft(10) + "] " + data); }
         public void LogInfo(object data) { Log("Info", data); }
-        public void LogWarning(object data) { Log("Warning", data); }
         public void LogError(object data) { Log("Error", data); }
     }
 }

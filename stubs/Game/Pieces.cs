@@ -15,7 +15,7 @@ public class ItemDrop : MonoBehaviour
         public SharedData m_shared = new SharedData();
         public GameObject m_dropPrefab;
         public float m_durability = 100f;
-        public int m_quality = 1, m_stack = 1;
+        public int m_quality = 1;
         public ItemData Clone() { return (ItemData)MemberwiseClone(); }
         public Sprite GetIcon() { return m_shared.m_icons.Length > 0 ? m_shared.m_icons[0] : null; }
 
@@ -69,7 +69,7 @@ public class CraftingStation : MonoBehaviour { public string m_name = ""; }
 
 public class Heightmap : MonoBehaviour
 {
-    [Flags] public enum Biome { None = 0, Meadows = 1, Swamp = 2, Mountain = 4, BlackForest = 8 }
+    [Flags] public enum Biome { None = 0, Meadows = 1 }
 }
 
 public class Recipe : UnityEngine.Object
@@ -137,7 +137,7 @@ public class EnvMan : MonoBehaviour
 
 public class EffectArea : MonoBehaviour
 {
-    [Flags] public enum Type { None = 0, Heat = 1, Fire = 2, PlayerBase = 4, Burning = 8 }
+    [Flags] public enum Type { None = 0, Heat = 1, Fire = 2 }
     public Type m_type;
     public bool m_playerOnly;
     public string m_statusEffect = "";

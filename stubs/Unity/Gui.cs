@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, E = 101, F = 102 }
+    public enum KeyCode { None = 0, Escape = 27, E = 101 }
 
     public static class Input
     {
@@ -17,8 +17,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }

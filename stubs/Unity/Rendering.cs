@@ -91,7 +91,6 @@ namespace UnityEngine
             if (colors.Length != width * height) throw new ArgumentException("Array size must match the texture.");
             pixels = (Color[])colors.Clone();
         }
-        public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) readable = false; }
         internal void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
     }
@@ -143,7 +142,6 @@ namespace UnityEngine
         public void SetTexture(string property, Texture value) { values[property] = value; }
         public void SetColor(string property, Color value) { values[property] = value; }
         public void SetFloat(string property, float value) { values[property] = value; }
-        public Texture GetTexture(string property) { return values.TryGetValue(property, out object v) ? v as Texture : null; }
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
     }
 
@@ -161,9 +159,9 @@ namespace UnityEngine
     public sealed class MeshFilter : Component { public Mesh sharedMesh; }
     public sealed class LODGroup : Component { }
 
-    public class Collider : Component { public bool enabled = true, isTrigger; }
-    public sealed class BoxCollider : Collider { public Vector3 size = Vector3.one, center; }
-    public sealed class SphereCollider : Collider { public float radius = .5f; public Vector3 center; }
+    public class Collider : Component { public bool isTrigger; }
+    public sealed class BoxCollider : Collider { public Vector3 size = Vector3.one; }
+    public sealed class SphereCollider : Collider { public float radius = .5f; }
 
     public enum LightType { Spot, Directional, Point, Area }
     public enum LightRenderMode { Auto, ForcePixel, ForceVertex }

@@ -81,6 +81,10 @@ namespace PowerElec.Tests
             Assert.False(WardAccess.Allowed(lamp, 77));
             GameWorld.Ward(lamp, 5).GetComponent<Piece>().SetCreator(77);
             Assert.True(WardAccess.Allowed(lamp, 77));
+            PrivateArea other = GameWorld.Ward(lamp + new Vector3(30, 0, 0), 5);
+            Assert.False(WardAccess.Allowed(lamp + new Vector3(30, 0, 0), player));
+            other.SetEnabled(false);
+            Assert.True(WardAccess.Allowed(lamp + new Vector3(30, 0, 0), player));
         }
 
         [Fact]
