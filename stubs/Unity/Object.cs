@@ -106,9 +106,7 @@ namespace UnityEngine
         internal bool active = true;
         public int layer;
         public Transform transform { get; }
-        public GameObject() : this("GameObject") { }
         public GameObject(string name) { this.name = name; transform = (Transform)Attach(new Transform()); Engine.Objects.Add(this); }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
