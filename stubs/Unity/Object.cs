@@ -20,7 +20,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override string ToString() { return name; }
 
-        public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return Copy(original, null, go => { go.transform.position = position; go.transform.rotation = rotation; });
@@ -177,7 +176,6 @@ namespace UnityEngine
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
     }

@@ -34,7 +34,6 @@ namespace UnityEngine
         public IndexFormat indexFormat = IndexFormat.UInt16;
         public Vector2[] uv = new Vector2[0];
         public int[] triangles = new int[0];
-        public Vector3[] normals = new Vector3[0];
         public Bounds bounds;
         public Vector3[] vertices { get { return points; } set { points = value; RecalculateBounds(); } }
         public void RecalculateBounds()
@@ -43,16 +42,8 @@ namespace UnityEngine
             Vector3 lo = points.Aggregate(Vector3.Min), hi = points.Aggregate(Vector3.Max);
             bounds = new Bounds((lo + hi) * .5f, hi - lo);
         }
-        public void RecalculateNormals()
-        {
-            normals = new Vector3[points.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                Vector3 n = Vector3.Cross(points[triangles[i + 1]] - points[triangles[i]], points[triangles[i + 2]] - points[triangles[i]]);
-                for (int k = 0; k < 3; k++) normals[triangles[i + k]] += n;
-            }
-            for (int i = 0; i < normals.Length; i++) if (normals[i].magnitude > 0) normals[i] *= 1f / normals[i].magnitude;
-        }
+        /// <summary>Normals serve only the renderer, which is not rebuilt.</summary>
+        public void RecalculateNormals() { }
         internal static readonly Mesh Cube = new Mesh
         {
             name = "Cube",
@@ -75,8 +66,7 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         internal bool readable = true;
-        private Color[] pixels;
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; pixels = new Color[width * height]; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
         public static Texture2D whiteTexture { get; } = White();
         private static Texture2D White()
         {
@@ -89,10 +79,9 @@ namespace UnityEngine
         {
             if (!readable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
             if (colors.Length != width * height) throw new ArgumentException("Array size must match the texture.");
-            pixels = (Color[])colors.Clone();
         }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) readable = false; }
-        internal void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
+        internal void Resize(int w, int h) { width = w; height = h; }
     }
 
     public static class ImageConversion
