@@ -31,6 +31,7 @@ internal static class Program
             if (words.Length == 0) continue;
             try { if (!Run(words)) Console.WriteLine(Usage); }
             catch (FormatException) { Console.WriteLine(Usage); }
+            catch (OverflowException) { Console.WriteLine(Usage); }
             catch (ArgumentException e) { Console.WriteLine(e.Message); }
         }
     }
