@@ -30,8 +30,7 @@ internal static class Program
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
             try { if (!Run(words)) Console.WriteLine(Usage); }
-            catch (FormatException) { Console.WriteLine(Usage); }
-            catch (OverflowException) { Console.WriteLine(Usage); }
+            catch (Exception e) when (e is FormatException || e is OverflowException) { Console.WriteLine(Usage); }
             catch (ArgumentException e) { Console.WriteLine(e.Message); }
         }
     }

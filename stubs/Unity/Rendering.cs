@@ -23,9 +23,8 @@ namespace UnityEngine
 {
     public static class SystemInfo
     {
-        /// <summary>Null when the game runs as a headless server (-nographics).</summary>
-        public static GraphicsDeviceType graphicsDeviceType { get; set; } =
-            Environment.GetCommandLineArgs().Contains("-nographics") ? GraphicsDeviceType.Null : GraphicsDeviceType.Vulkan;
+        /// <summary>Null when the game runs as a headless server (-nographics); set by the world's start.</summary>
+        public static GraphicsDeviceType graphicsDeviceType { get; set; }
     }
 
     public sealed class Mesh : Object
@@ -114,8 +113,6 @@ namespace UnityEngine
         /// <summary>A loaded shader with the properties it declares.</summary>
         public Shader(string name, params string[] properties) { this.name = name; this.properties = properties; loaded[name] = this; }
         public static Shader Find(string name) { return loaded.TryGetValue(name, out Shader s) ? s : null; }
-        internal static readonly Shader Standard = new Shader("Standard", "_Color", "_MainTex", "_Cutoff", "_Glossiness", "_Metallic",
-            "_BumpScale", "_EmissionColor", "_Mode", "_SrcBlend", "_DstBlend", "_ZWrite");
     }
 
     public sealed class Material : Object
