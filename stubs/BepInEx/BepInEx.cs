@@ -16,15 +16,14 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; } public string Name { get; } public string Version { get; }
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public string GUID { get; } public string Name { get; }
+        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class BepInDependency : Attribute
     {
-        public string DependencyGUID { get; } public string MinimumVersion { get; }
-        public BepInDependency(string guid, string minimumVersion) { DependencyGUID = guid; MinimumVersion = minimumVersion; }
+        public BepInDependency(string guid, string minimumVersion) { }
     }
 
     public static class Paths
@@ -94,9 +93,9 @@ namespace BepInEx.Configuration
 
     public sealed class ConfigDescription
     {
-        public string Description { get; } public AcceptableValueBase AcceptableValues { get; } public object[] Tags { get; }
+        public string Description { get; } public AcceptableValueBase AcceptableValues { get; }
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
-        { Description = description; AcceptableValues = acceptableValues; Tags = tags; }
+        { Description = description; AcceptableValues = acceptableValues; }
     }
 
     public abstract class ConfigEntryBase

@@ -39,7 +39,7 @@ public class Piece : MonoBehaviour
     public class Requirement
     {
         public ItemDrop m_resItem;
-        public int m_amount = 1, m_amountPerLevel;
+        public int m_amount = 1;
         public bool m_recover = true;
     }
 
@@ -62,7 +62,6 @@ public class Piece : MonoBehaviour
 public class PieceTable : MonoBehaviour
 {
     public List<GameObject> m_pieces = new List<GameObject>();
-    public bool m_canRemovePieces = true;
 }
 
 public class CraftingStation : MonoBehaviour { public string m_name = ""; }
@@ -75,8 +74,7 @@ public class Heightmap : MonoBehaviour
 public class Recipe : UnityEngine.Object
 {
     public ItemDrop m_item;
-    public int m_amount = 1, m_minStationLevel = 1;
-    public CraftingStation m_craftingStation, m_repairStation;
+    public CraftingStation m_craftingStation;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
 }
 

@@ -21,8 +21,7 @@ namespace Jotunn.Utils
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class NetworkCompatibilityAttribute : Attribute
     {
-        public CompatibilityLevel EnforceModOnClients { get; } public VersionStrictness EnforceSameVersion { get; }
-        public NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness) { EnforceModOnClients = level; EnforceSameVersion = strictness; }
+        public NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness) { }
     }
 }
 
@@ -30,14 +29,14 @@ namespace Jotunn.Configs
 {
     public sealed class ConfigurationManagerAttributes { public bool? IsAdminOnly; }
     public sealed class PieceTableConfig { public bool CanRemovePieces = true; public bool GuessUsage = true; }
-    public sealed class RequirementConfig { public string Item; public int Amount, AmountPerLevel; }
+    public sealed class RequirementConfig { public string Item; public int Amount; }
     public sealed class ItemConfig
     {
         public int Amount = 1, MinStationLevel = 1;
         public string CraftingStation = "", RepairStation = "";
         public List<RequirementConfig> Requirements { get; } = new List<RequirementConfig>();
         public void AddRequirement(string item, int amount, int amountPerLevel)
-        { Requirements.Add(new RequirementConfig { Item = item, Amount = amount, AmountPerLevel = amountPerLevel }); }
+        { Requirements.Add(new RequirementConfig { Item = item, Amount = amount }); }
     }
 }
 
@@ -51,7 +50,6 @@ namespace Jotunn.Entities
         {
             PieceTablePrefab = PrefabManager.Instance.CreateEmptyPrefab(name);
             PieceTable = PieceTablePrefab.AddComponent<PieceTable>();
-            PieceTable.m_canRemovePieces = config.CanRemovePieces;
         }
     }
 
@@ -152,10 +150,9 @@ namespace Jotunn.Managers
             if (!item.ItemDrop || db.GetItemPrefab(item.ItemPrefab.name)) return false;
             var recipe = new Recipe
             {
-                name = "Recipe_" + item.ItemPrefab.name, m_item = item.ItemDrop, m_amount = item.Recipe.Amount, m_minStationLevel = item.Recipe.MinStationLevel,
-                m_craftingStation = Station(item.Recipe.CraftingStation), m_repairStation = Station(item.Recipe.RepairStation),
+                name = "Recipe_" + item.ItemPrefab.name, m_item = item.ItemDrop, m_craftingStation = Station(item.Recipe.CraftingStation),
                 m_resources = item.Recipe.Requirements.Select(r => new Piece.Requirement
-                { m_resItem = db.GetItemPrefab(r.Item)?.GetComponent<ItemDrop>(), m_amount = r.Amount, m_amountPerLevel = r.AmountPerLevel }).ToArray()
+                { m_resItem = db.GetItemPrefab(r.Item)?.GetComponent<ItemDrop>(), m_amount = r.Amount }).ToArray()
             };
             if (recipe.m_resources.Any(r => !r.m_resItem)) return false;
             db.m_items.Add(item.ItemPrefab);

@@ -244,7 +244,7 @@ namespace UnityEngine
         /// <summary>One frame: time moves on, every active script gets Update, then one OnGUI pass.</summary>
         public static void Frame(float seconds)
         {
-            Time.time += seconds; Time.unscaledTime += seconds; Time.deltaTime = seconds;
+            Time.time += seconds; Time.unscaledTime += seconds;
             foreach (MonoBehaviour m in Scripts.ToArray()) if (m && m.isActiveAndEnabled && m.awoken) Send(m, "Update");
             GUI.BeginPass();
             foreach (MonoBehaviour m in Scripts.ToArray()) if (m && m.isActiveAndEnabled && m.awoken) Send(m, "OnGUI");
@@ -257,7 +257,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Objects.ToArray()) if (go && go.transform.parent == null) Object.DestroyImmediate(go);
             Objects.Clear(); Scripts.Clear();
-            Time.time = Time.unscaledTime = Time.deltaTime = 0f;
+            Time.time = Time.unscaledTime = 0f;
             Input.pressed.Clear();
             GUI.Reset();
         }
@@ -267,6 +267,5 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float deltaTime { get; internal set; }
     }
 }
