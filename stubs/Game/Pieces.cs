@@ -68,7 +68,7 @@ public class CraftingStation : MonoBehaviour { public string m_name = ""; }
 
 public class Heightmap : MonoBehaviour
 {
-    [Flags] public enum Biome { None = 0, Meadows = 1 }
+    [Flags] public enum Biome { None = 0 }
 }
 
 public class Recipe : UnityEngine.Object
@@ -97,7 +97,7 @@ public class ZNetScene : MonoBehaviour
 
 public class WearNTear : MonoBehaviour
 {
-    public enum MaterialType { Wood, Stone, Iron, HardWood, Marble }
+    public enum MaterialType { Iron }
     public GameObject m_new, m_worn, m_broken, m_wet, m_snow, m_snowWorn, m_snowBroken;
     public bool m_noRoofWear = true, m_noSupportWear = true, m_supports = true, m_burnable = true;
     public MaterialType m_materialType;
@@ -135,7 +135,7 @@ public class EnvMan : MonoBehaviour
 
 public class EffectArea : MonoBehaviour
 {
-    [Flags] public enum Type { None = 0, Heat = 1, Fire = 2 }
+    [Flags] public enum Type { None = 0, Heat = 1 }
     public Type m_type;
     public bool m_playerOnly;
     public string m_statusEffect = "";

@@ -16,8 +16,8 @@ namespace Jotunn
 
 namespace Jotunn.Utils
 {
-    public enum CompatibilityLevel { NotEnforced, VersionCheckOnly, EveryoneMustHaveMod, ClientMustHaveMod, ServerMustHaveMod }
-    public enum VersionStrictness { None, Major, Minor, Patch }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
+    public enum VersionStrictness { Patch }
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class NetworkCompatibilityAttribute : Attribute
     {

@@ -21,7 +21,7 @@ namespace UnityEngine
         public static int height { get; } = 1080;
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Bold }
     public sealed class GUIStyleState { public Color textColor = Color.white; }
     public sealed class GUIStyle
     {

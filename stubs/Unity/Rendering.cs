@@ -8,8 +8,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLCore = 17, Vulkan = 21 }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000 }
+    public enum GraphicsDeviceType { Null = 4, Vulkan = 21 }
+    public enum RenderQueue { Geometry = 2000 }
     public enum BlendMode { Zero = 0, One = 1 }
     public enum IndexFormat { UInt16, UInt32 }
 }
@@ -51,8 +51,8 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { RGBA32 = 4 }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat }
+    public enum FilterMode { Bilinear }
 
     public class Texture : Object
     {
@@ -148,10 +148,10 @@ namespace UnityEngine
     public sealed class BoxCollider : Collider { public Vector3 size = Vector3.one; }
     public sealed class SphereCollider : Collider { public float radius = .5f; }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
-    public enum LightShadows { None, Hard, Soft }
-    public enum LightmapBakeType { Mixed = 1, Baked = 2, Realtime = 4 }
+    public enum LightType { Point }
+    public enum LightRenderMode { ForcePixel }
+    public enum LightShadows { None }
+    public enum LightmapBakeType { Realtime = 4 }
     public struct LightBakingOutput { public bool isBaked; public LightmapBakeType lightmapBakeType; }
 
     public sealed class Light : Behaviour
@@ -167,7 +167,7 @@ namespace UnityEngine
     }
 
     public sealed class AudioClip : Object { }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic }
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip;
