@@ -103,7 +103,7 @@ namespace BepInEx.Configuration
         public string Section { get; internal set; } public string Key { get; internal set; }
         public ConfigDescription Description { get; internal set; }
         public object DefaultValue { get; internal set; }
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -116,7 +116,7 @@ namespace BepInEx.Configuration
             get { return value; }
             set { this.value = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value); File?.Save(); }
         }
-        public override object BoxedValue { get { return Value; } set { Value = (T)value; } }
+        public override object BoxedValue { get { return Value; } }
     }
 
     /// <summary>A plugin's settings file: "[Section]" headers and "Key = value" lines.</summary>

@@ -39,7 +39,7 @@ namespace UnityEngine
         private static List<string> pass = new List<string>();
         private static string click;
         private static float? slide;
-        public static Matrix4x4 matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one);
+        public static Matrix4x4 matrix;
         public static Color color = Color.white;
         public static bool enabled = true;
         public static GUISkin skin { get; } = new GUISkin();

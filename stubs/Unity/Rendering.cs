@@ -117,17 +117,16 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        private readonly List<string> keywords = new List<string>();
         public Shader shader { get; private set; }
         public int renderQueue = (int)RenderQueue.Geometry;
+        public string[] shaderKeywords = new string[0];
         public Material(Shader shader) { this.shader = shader; }
-        public string[] shaderKeywords { get { return keywords.ToArray(); } set { keywords.Clear(); keywords.AddRange(value); } }
         public bool HasProperty(string property) { return shader.properties.Contains(property); }
-        public void SetTexture(string property, Texture value) { values[property] = value; }
-        public void SetColor(string property, Color value) { values[property] = value; }
-        public void SetFloat(string property, float value) { values[property] = value; }
-        public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
+        /// <summary>Property values and keywords serve only the renderer, which is not rebuilt.</summary>
+        public void SetTexture(string property, Texture value) { }
+        public void SetColor(string property, Color value) { }
+        public void SetFloat(string property, float value) { }
+        public void EnableKeyword(string keyword) { }
     }
 
     public class Renderer : Component

@@ -130,17 +130,15 @@ namespace UnityEngine
         public override string ToString() { return FormattableString.Invariant($"RGBA({r:0.00}, {g:0.00}, {b:0.00}, {a:0.00})"); }
     }
 
+    /// <summary>Placement on screen serves only the renderer, which is not rebuilt.</summary>
     public struct Matrix4x4
     {
-        public Vector3 translation, scale;
-        public Quaternion rotation;
-        public static Matrix4x4 TRS(Vector3 t, Quaternion r, Vector3 s) { return new Matrix4x4 { translation = t, rotation = r, scale = s }; }
+        public static Matrix4x4 TRS(Vector3 t, Quaternion r, Vector3 s) { return new Matrix4x4(); }
     }
 
     public struct Rect
     {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { }
     }
 
     public struct Bounds
