@@ -11,7 +11,7 @@ using UnityEngine.Rendering;
 
 namespace PowerElec
 {
-    [BepInPlugin(Id, "Power Elec", "0.1.4")]
+    [BepInPlugin(Id, "Power Elec", Version)]
     [BepInDependency(Jotunn.Main.ModGuid, "2.30.2")]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Patch)]
     public sealed partial class PowerElecPlugin : BaseUnityPlugin
@@ -52,7 +52,7 @@ namespace PowerElec
             // Registration waits until vanilla prefabs exist, because every piece is cloned from
             // or refers to a vanilla prefab.
             PrefabManager.OnVanillaPrefabsAvailable += Register;
-            Logger.LogInfo("Power Elec 0.1.4 loading: electrical hammer, turbine, pendant lamp, garden lamp, wall lamp and smokeless heater.");
+            Logger.LogInfo("Power Elec " + Version + " loading: electrical hammer, turbine, pendant lamp, garden lamp, wall lamp and smokeless heater.");
         }
         private ConfigEntry<float> Setting(string key, float value, float min, float max, string description)
         { return Config.Bind("Electricity", key, value, new ConfigDescription(description, new AcceptableValueRange<float>(min, max), new ConfigurationManagerAttributes { IsAdminOnly = true })); }
