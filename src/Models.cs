@@ -94,19 +94,18 @@ namespace PowerElec
             material.name = name;
             material.renderQueue = (int)RenderQueue.Geometry;
             material.shaderKeywords = new string[0];
-            Material m = material;
-            if (m.HasProperty("_MainTex"))
-                m.SetTexture("_MainTex", Texture2D.whiteTexture);
-            if (m.HasProperty("_Color"))
-                m.SetColor("_Color", color);
+            if (material.HasProperty("_MainTex"))
+                material.SetTexture("_MainTex", Texture2D.whiteTexture);
+            if (material.HasProperty("_Color"))
+                material.SetColor("_Color", color);
             foreach (string property in new[] { "_Cutoff", "_ValueNoise", "_ValueNoiseVertex", "_AddSnow", "_AddRain", "_TriplanarMap", "_MoveableObject", "_Mode", "_BumpScale" })
-                if (m.HasProperty(property)) m.SetFloat(property, 0f);
-            if (m.HasProperty("_Metallic")) m.SetFloat("_Metallic", metal);
-            if (m.HasProperty("_Glossiness")) m.SetFloat("_Glossiness", shine);
-            if (m.HasProperty("_EmissionColor")) m.SetColor("_EmissionColor", Color.black);
-            if (m.HasProperty("_SrcBlend")) m.SetFloat("_SrcBlend", (float)BlendMode.One);
-            if (m.HasProperty("_DstBlend")) m.SetFloat("_DstBlend", (float)BlendMode.Zero);
-            if (m.HasProperty("_ZWrite")) m.SetFloat("_ZWrite", 1f);
+                if (material.HasProperty(property)) material.SetFloat(property, 0f);
+            if (material.HasProperty("_Metallic")) material.SetFloat("_Metallic", metal);
+            if (material.HasProperty("_Glossiness")) material.SetFloat("_Glossiness", shine);
+            if (material.HasProperty("_EmissionColor")) material.SetColor("_EmissionColor", Color.black);
+            if (material.HasProperty("_SrcBlend")) material.SetFloat("_SrcBlend", (float)BlendMode.One);
+            if (material.HasProperty("_DstBlend")) material.SetFloat("_DstBlend", (float)BlendMode.Zero);
+            if (material.HasProperty("_ZWrite")) material.SetFloat("_ZWrite", 1f);
             return material;
         }
 
@@ -237,7 +236,7 @@ namespace PowerElec
         {
             if (PowerElecPlugin.Headless) return null;
             if (artMaterials.TryGetValue(surface, out Material cached)) return cached;
-            var material = Material(wood.shader, "PowerElec_" + surface.ToString() + "_011", Color.white, surface == Surface.Copper ? 0.65f : surface == Surface.Iron ? 0.5f : 0.02f, 0.22f);
+            var material = Material(wood.shader, "PowerElec_" + surface + "_011", Color.white, surface == Surface.Copper ? 0.65f : surface == Surface.Iron ? 0.5f : 0.02f, 0.22f);
             var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
             texture.name = "PowerElec_" + surface + "_WornSurface";
             texture.wrapMode = TextureWrapMode.Repeat;
@@ -367,7 +366,7 @@ namespace PowerElec
             windmill.m_bomRotationSpeed=native.m_bomRotationSpeed;windmill.m_propellerRotationSpeed=native.m_propellerRotationSpeed;windmill.m_grindstoneRotationSpeed=native.m_grindstoneRotationSpeed;
             windmill.m_minPitch=native.m_minPitch;windmill.m_maxPitch=native.m_maxPitch;windmill.m_maxPitchVel=native.m_maxPitchVel;
             windmill.m_maxVol=native.m_maxVol;windmill.m_maxVolVel=native.m_maxVolVel;windmill.m_audioChangeSpeed=native.m_audioChangeSpeed;
-            var sounds=new System.Collections.Generic.List<AudioSource>();
+            var sounds=new List<AudioSource>();
             foreach (AudioSource source in native.m_sfxLoops)
             {
                 if (!source) continue;

@@ -9,7 +9,7 @@ namespace PowerElec.Art {
         /// integer overflow simply wraps. n comes from the low 10 bits and lies in [0,1], so the
         /// base v ranges from 0.92 to 1.06. Every channel is clamped to 1.
         /// </summary>
-        internal static float[] Pixel(Surface s,int x,int y){int h=x*73856093^y*19349663^(int)s*83492791,h2=h^h<<13,h3=h2^(int)((uint)h2>>17);float n=(float)(uint)((h3^h3<<5)&1023)/1023f,v=.92f+n*.14f;switch(s){
+        internal static float[] Pixel(Surface s,int x,int y){int h=x*73856093^y*19349663^(int)s*83492791,h2=h^h<<13,h3=h2^(int)((uint)h2>>17);float n=((h3^h3<<5)&1023)/1023f,v=.92f+n*.14f;switch(s){
             // Sine grain runs across x with a slow wobble in y. Every 15th column, including 0, is
             // darkened to 55%.
             case Surface.Wood:v=.65f+.18f*(float)Math.Sin(x*.7f+Math.Sin(y*.07f)*.7f)+n*.16f; if(x%15==0)v*=.55f;return new[]{Math.Min(1,(.15f)*v),Math.Min(1,(.115f)*v),Math.Min(1,(.085f)*v)};
