@@ -2,7 +2,7 @@ using System;
 
 namespace PowerElec
 {
-    #region Lamp and package definitions
+    #region Lamp definitions
 
     internal struct LampPreset
     {

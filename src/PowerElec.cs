@@ -234,13 +234,13 @@ namespace PowerElec
                 string baseIcon = type == 1 ? "garden" : type == 0 ? "pendant" : "wall";
                 go.GetComponent<Piece>().m_icon = Models.Icon(baseIcon + (tint == 1 ? "_blue" : "_green"), go.GetComponent<Piece>().m_icon);
             }
-            Piece applianceSupport = go.GetComponent<Piece>();
+            Piece piece = go.GetComponent<Piece>();
             // Placement limits inherited from the pole are cleared, so appliances fit on floors,
             // walls and wood but still never in water.
-            applianceSupport.m_groundPiece = false; applianceSupport.m_groundOnly = false;
-            applianceSupport.m_notOnFloor = false; applianceSupport.m_notOnWood = false;
-            applianceSupport.m_noInWater = true; applianceSupport.m_waterPiece = false;
-            applianceSupport.m_inCeilingOnly = false; applianceSupport.m_spaceRequirement = 0f;
+            piece.m_groundPiece = false; piece.m_groundOnly = false;
+            piece.m_notOnFloor = false; piece.m_notOnWood = false;
+            piece.m_noInWater = true; piece.m_waterPiece = false;
+            piece.m_inCeilingOnly = false; piece.m_spaceRequirement = 0f;
             GameObject model = build(go);
             // Only lamps get brightness settings; the heater has none, so pressing use on it does
             // nothing.
